@@ -147,7 +147,7 @@ public class FrameCode : MonoBehaviour
         datums = new Dictionary<string, string>();
         datums.Add("playCount", playCount.ToString());
         datums.Add("playSecsEver", playSecsEver.ToString());
-        Adjust.trackEvent(PLAY_START, null);
+        Adjust.trackEvent(PLAY_START, datums);
 
         // Start
         playing = true;
