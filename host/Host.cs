@@ -150,7 +150,7 @@ public static class Host
 			frame.OKFavor();
 			Frames(1);
 		}
-		else if (command == "segment")
+		else if (command == "segment" && player.activeInHierarchy)
 		{
 			// The player enters the nearest segment whose trigger is on.
 			Enumerable.Range(0, pipeUnit.childCount).Select(pipeUnit.GetChild).Where(t => t.GetComponent<BoxCollider>().enabled)

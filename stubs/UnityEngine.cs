@@ -110,11 +110,6 @@ namespace UnityEngine
 			all.Add(this);
 		}
 
-		public GameObject gameObject
-		{
-			get { return this; }
-		}
-
 		public bool activeInHierarchy
 		{
 			get { return !destroyed && activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
