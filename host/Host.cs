@@ -134,7 +134,7 @@ public static class Host
 			Input.released.Add(keys[0]);
 			Frames(1);
 		}
-		else if (command == "touch" && number && w.Length > 2 && float.TryParse(w[2], out x) && (w.Length == 3 || int.TryParse(w[3], out count)))
+		else if (command == "touch" && number && w.Length > 2 && float.TryParse(w[2], out x) && (w.Length == 3 || int.TryParse(w[3], out count)) && count >= 0)
 		{
 			Input.touches.AddRange(Enumerable.Repeat(new Touch { position = new Vector2(x, 0) }, count));
 			Frames(n);
@@ -157,7 +157,7 @@ public static class Host
 				.OrderBy(t => t.position.z).First().gameObject.SendMessage("OnTriggerEnter", null);
 			Frames(1);
 		}
-		else if (command == "hit" && w.Length > 1 && player.activeInHierarchy && (w.Length == 2 || int.TryParse(w[2], out count)))
+		else if (command == "hit" && w.Length > 1 && player.activeInHierarchy && (w.Length == 2 || int.TryParse(w[2], out count)) && count >= 0)
 		{
 			// A contact with a collider of that tag, while the given number of touches is held.
 			GameObject other = new GameObject("Contact") { tag = w[1] };
