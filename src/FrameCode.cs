@@ -138,11 +138,11 @@ public class FrameCode : MonoBehaviour
         PlayerPrefs.SetInt("playCount", playCount);
         GA.API.Design.NewEvent("Play:Start", Time.unscaledTime);
         GA.API.Design.NewEvent("Play:StartUTC", (float)(DateTime.UtcNow - epochStart).TotalSeconds);
-        GA.API.Design.NewEvent("Play:StartCount", (float)playCount);
+        GA.API.Design.NewEvent("Play:StartCount", playCount);
 
         int thisLevelCount = PlayerPrefs.GetInt(level.levelName + "Count") + 1;
         PlayerPrefs.SetInt(level.levelName + "Count", thisLevelCount);
-        GA.API.Design.NewEvent(level.levelName + ":StartCount", (float)thisLevelCount);
+        GA.API.Design.NewEvent(level.levelName + ":StartCount", thisLevelCount);
 
         datums = new Dictionary<string, string>();
         datums.Add("playCount", playCount.ToString());
@@ -175,7 +175,7 @@ public class FrameCode : MonoBehaviour
             startBeatIndex = Mathf.Max(0, lastScore - 3);
             StartLevel();
         } else {
-            GA.API.Design.NewEvent("Favor:FavorIndex", (float)msgIndex);
+            GA.API.Design.NewEvent("Favor:FavorIndex", msgIndex);
             // Reports the favor for the index held before it is refreshed from prefs below;
             // favors[i] pairs with messages[i], so both arrays must keep the same length and
             // order.
@@ -224,7 +224,7 @@ public class FrameCode : MonoBehaviour
             PlayerPrefs.SetInt("bestScore", level.beatIndex);
             GA.API.Design.NewEvent("Play:NewBest", Time.unscaledTime);
             GA.API.Design.NewEvent("Play:NewBestUTC", (float)(DateTime.UtcNow - epochStart).TotalSeconds);
-            GA.API.Design.NewEvent(level.levelName + ":NewBest", (float)level.beatIndex);
+            GA.API.Design.NewEvent(level.levelName + ":NewBest", level.beatIndex);
         }
 
         // Play time is estimated from beats reached, not wall clock; e.g. 120 beats at 0.5 SPB
@@ -275,7 +275,7 @@ public class FrameCode : MonoBehaviour
         }
         GA.API.Design.NewEvent("Play:Stop", Time.unscaledTime);
         GA.API.Design.NewEvent("Play:StopUTC", (float)(DateTime.UtcNow - epochStart).TotalSeconds);
-        GA.API.Design.NewEvent(level.levelName + ":StopBeat", (float)level.beatIndex);
+        GA.API.Design.NewEvent(level.levelName + ":StopBeat", level.beatIndex);
         Adjust.trackEvent(PLAY_STOP, null);
         datums = new Dictionary<string, string>();
         datums.Add("StopBeat", level.beatIndex.ToString());
@@ -295,7 +295,7 @@ public class FrameCode : MonoBehaviour
         // Rotation speeds are scaled by beats per second so turns stay in time with the song's
         // tempo.
         maincam.transform.Rotate(0, 0, cameraRotateSpeed * Time.deltaTime * level.BPS);
-        float aspect = (float)Screen.width / (float)Screen.height;
+        float aspect = (float)Screen.width / Screen.height;
         // Dividing then multiplying by aspect keeps radius.y at vortexRadius while radius.x
         // shrinks on wide screens.
         vortex.radius.x = vortexRadius / aspect;
